@@ -550,7 +550,7 @@ namespace AutoUpdateLibrary
         {
             try
             {
-                var root = Path.GetFullPath(baseFolder).TrimEnd('\\') + @"\";
+                var root = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
