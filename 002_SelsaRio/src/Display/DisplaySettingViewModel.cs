@@ -1,5 +1,6 @@
 using GamingOSDLiteLibrary.Display;
 using GamingOSDLiteLibrary.Helper;
+using SecondScreenLibrary;
 using SelsaRio.Message;
 using SelsaRio.MultiLanguage;
 using SelsaRio.ScenaMax;

@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
-using static ScenaMaxManager;
+using static SelsaRio.ScenaMax.ScenaMaxManager;
 
 namespace SelsaRio.ScenaMax
 {

@@ -57,6 +57,8 @@ namespace SelsaRio.ScenaMax.Control
             // A user preference change reloads the manager state and then confirms whatever radio
             // button is checked, applying and saving it.
             SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
+            SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
+            SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
         }
         private void SystemEvents_UserPreferenceChanged(object sender, UserPreferenceChangedEventArgs e)
         {

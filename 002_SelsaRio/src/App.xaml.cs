@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SelsaRio
+{
+    public partial class App : Application
+    {
+    }
+}
