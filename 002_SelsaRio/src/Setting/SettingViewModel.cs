@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.IO;
 using System.Runtime.InteropServices;
 
 namespace SelsaRio.Setting
@@ -159,13 +158,12 @@ namespace SelsaRio.Setting
         }
 
         /// <summary>
-        /// A 32-bit process on 64-bit Windows is redirected to SysWOW64, which has no osk.exe, so
-        /// it goes through Sysnative.
+        /// The program is not built 32-bit (Prefer32Bit is off), so System32's osk.exe is found
+        /// on the path, as DisplaySwitch.exe is.
         /// </summary>
         public void StartOnScreenKeyboard()
         {
-            string folder = Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess ? "Sysnative" : "System32";
-            Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), folder, "osk.exe"));
+            Process.Start("osk.exe");
         }
 
         public void OpenMagnifier(int mode)
