@@ -107,11 +107,32 @@ public class AutoUpdateTests : IDisposable
         return source.Task.Result;
     }
 
+    /// <summary>
+    /// The library raises its events with the file list, or the failure message, as the sender.
+    /// </summary>
+    static TaskCompletionSource<T> Expect<T>(out EventHandler handler) where T : class
+    {
+        var source = new TaskCompletionSource<T>();
+        handler = (sender, e) => source.TrySetResult(sender as T);
+        return source;
+    }
+
     static TaskCompletionSource<List<UpdateFile>> Expect(out EventHandler handler)
     {
-        var source = new TaskCompletionSource<List<UpdateFile>>();
-        handler = (sender, e) => source.TrySetResult(sender as List<UpdateFile>);
-        return source;
+        return Expect<List<UpdateFile>>(out handler);
+    }
+
+    /// <summary>
+    /// Checks, then downloads, and returns the message of the failure that must follow.
+    /// </summary>
+    static string DownloadFailure(AutoUpdate updater)
+    {
+        var available = Expect(out updater.OnFilesDownloadAvailable);
+        var failed = Expect<string>(out updater.OnFilesDownloadFailed);
+        updater.CheckDownloadAvailableAsync();
+        Wait(available);
+        updater.DownloadUpdateFilesAsync();
+        return Wait(failed);
     }
 
     [Fact]
@@ -122,8 +143,7 @@ public class AutoUpdateTests : IDisposable
         var available = Expect(out updater.OnFilesDownloadAvailable);
         var downloaded = Expect(out updater.OnFilesUpdateAvailable);
         var completed = Expect(out updater.OnFilesUpdateCompleted);
-        var failed = new TaskCompletionSource<string>();
-        updater.OnFilesDownloadFailed = (sender, e) => failed.TrySetResult(sender as string);
+        var failed = Expect<string>(out updater.OnFilesDownloadFailed);
 
         updater.CheckDownloadAvailableAsync();
         Assert.Equal("plugin.dll", Wait(available).Single().Id);
@@ -171,14 +191,7 @@ public class AutoUpdateTests : IDisposable
     {
         WriteServerFile(Path.Combine("lib", "en", "plugin.dll"), "tampered");
         var updater = NewUpdater(Manifest("1.0.1", FileEntry("plugin.dll", "lib", "Plugins", Crc123456789)));
-        var available = Expect(out updater.OnFilesDownloadAvailable);
-        var failed = new TaskCompletionSource<string>();
-        updater.OnFilesDownloadFailed = (sender, e) => failed.TrySetResult(sender as string);
-
-        updater.CheckDownloadAvailableAsync();
-        Wait(available);
-        updater.DownloadUpdateFilesAsync();
-        Assert.Contains("CRC check failed", Wait(failed));
+        Assert.Contains("CRC check failed", DownloadFailure(updater));
 
         updater.ReplaceUpdateFiles();
         Assert.False(updater.IsFilesUpdateAvailable);
@@ -190,14 +203,7 @@ public class AutoUpdateTests : IDisposable
     public void DownloadIdLeadingOutOfTheUpdateFolderIsRefused()
     {
         var updater = NewUpdater(Manifest("1.0.1", FileEntry("..\\..\\evil.dll", "lib", "Plugins", Crc123456789)));
-        var available = Expect(out updater.OnFilesDownloadAvailable);
-        var failed = new TaskCompletionSource<string>();
-        updater.OnFilesDownloadFailed = (sender, e) => failed.TrySetResult(sender as string);
-
-        updater.CheckDownloadAvailableAsync();
-        Wait(available);
-        updater.DownloadUpdateFilesAsync();
-        Assert.Contains("is not a valid download name", Wait(failed));
+        Assert.Contains("is not a valid download name", DownloadFailure(updater));
         Assert.False(File.Exists(Path.Combine(root, "evil.dll")));
     }
 
