@@ -140,6 +140,8 @@ public class AutoUpdateTests : IDisposable
     {
         WriteServerFile(Path.Combine("lib", "en", "plugin.dll"), "123456789");
         var updater = NewUpdater(Manifest("1.0.1", FileEntry("plugin.dll", "lib", "Plugins", Crc123456789)));
+        Directory.CreateDirectory(Path.Combine(appFolder, "Plugins"));
+        File.WriteAllText(Path.Combine(appFolder, "Plugins", "plugin.dll"), "v1");
         var available = Expect(out updater.OnFilesDownloadAvailable);
         var downloaded = Expect(out updater.OnFilesUpdateAvailable);
         var completed = Expect(out updater.OnFilesUpdateCompleted);
@@ -158,6 +160,7 @@ public class AutoUpdateTests : IDisposable
         Wait(completed);
         Assert.Equal("123456789", File.ReadAllText(Path.Combine(appFolder, "Plugins", "plugin.dll")));
         Assert.True(File.Exists(Path.Combine(appFolder, "Backup", "Versions.xml")));
+        Assert.Equal("v1", File.ReadAllText(Path.Combine(appFolder, "Backup", "plugin.dll")));
         Assert.False(File.Exists(Path.Combine(appFolder, "Update", "plugin.dll")));
         var local = new XmlDocument();
         local.Load(Path.Combine(appFolder, "Versions.xml"));

@@ -498,9 +498,9 @@ namespace AutoUpdateLibrary
                     var hasFile = localVersion.FileList.Where(f => string.Equals(f.Id, file.Id, StringComparison.InvariantCultureIgnoreCase));
                     var lfile = hasFile.Count() > 0 ? hasFile.First().DownloadId :file.DownloadId;
 
-                    if (File.Exists(CurrentDirectory + @"\" + file.LocalDirectory + @"\" ))
+                    if (File.Exists(CurrentDirectory + @"\" + file.LocalDirectory + @"\" + lfile + file.FileName))
                     {
-                        System.IO.File.Copy(CurrentDirectory + @"\" + file.LocalDirectory + @"\", backup + @"\" + lfile, true);
+                        System.IO.File.Copy(CurrentDirectory + @"\" + file.LocalDirectory + @"\" + lfile + file.FileName, backup + @"\" + lfile, true);
                     }
 
                     var parent = Directory.GetParent(CurrentDirectory + @"\" + file.LocalDirectory + @"\").FullName;
