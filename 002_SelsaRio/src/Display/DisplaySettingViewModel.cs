@@ -270,7 +270,7 @@ namespace SelsaRio.Display
         }
         public void ChangeDisplayDevice(string displayName)
         {
-            
+            CurrentDeviceName = displayName;
             // The lists are replaced before the current values are set, so the combo boxes find
             // the new selection in the new items.
             DeviceResolutionCollection = new ObservableCollection<string>(DisplayManager.GetDisplayResolution(displayName));
@@ -285,6 +285,7 @@ namespace SelsaRio.Display
             // Tuple compares by value, so this new instance matches the list entry with the same
             // frequency and flags.
             CurrentDeviceRefreshrate = new Tuple<string, string>(tmp.dmDisplayFrequency.ToString(), tmp.dmDisplayFlags.ToString());
+            CurrentDeviceBitCount = tmp.dmBitsPerPel.ToString();
 
             DeviceRoation = (int)tmp.dmDisplayOrientation;
         }

@@ -92,11 +92,15 @@ namespace SelsaRio.Display.Control
 
         private void MonitorOrientation_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            var cmb = sender as ComboBox;
-            // Orientation is applied first, and the device is then reloaded, because rotating can
-            // swap width and height and change the resolution list.
-            viewModel.ChangeDisplayRoation(cmb.Tag.ToString(), cmb.SelectedIndex);
-            viewModel.ChangeDisplayDevice(cmb.Tag.ToString());
+            try
+            {
+                var cmb = sender as ComboBox;
+                // Orientation is applied first, and the device is then reloaded, because rotating can
+                // swap width and height and change the resolution list.
+                viewModel.ChangeDisplayRoation(cmb.Tag.ToString(), cmb.SelectedIndex);
+                viewModel.ChangeDisplayDevice(cmb.Tag.ToString());
+            }
+            catch { }
         }
 
         private void DPIList_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
@@ -176,8 +180,12 @@ namespace SelsaRio.Display.Control
 
         private void MonitorBitCounts_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            var cmb = sender as ComboBox;
-            viewModel.ChangeDisplayBitCount(cmb.Tag.ToString(), cmb.SelectedItem.ToString());
+            try
+            {
+                var cmb = sender as ComboBox;
+                viewModel.ChangeDisplayBitCount(cmb.Tag.ToString(), cmb.SelectedItem.ToString());
+            }
+            catch { }
         }
     }
 }
