@@ -14,18 +14,32 @@ using Xunit;
 
 /// <summary>
 /// Runs AutoUpdate as a host program does, against a local update server: an HttpListener that
-/// serves a folder written by the test. The library's server address stays as it is; requests to
-/// it reach the listener through WebRequest.DefaultWebProxy.
+/// serves a folder written by the test. The library's server address stays as it is; its https
+/// requests reach the listener through a WebRequest prefix, so a request over plain http misses it.
 /// </summary>
 public class AutoUpdateTests : IDisposable
 {
+    class LocalServer : IWebRequestCreate
+    {
+        public static string Address;
+
+        public WebRequest Create(Uri uri)
+        {
+            return WebRequest.CreateDefault(new Uri(Address + uri.PathAndQuery));
+        }
+    }
+
+    static AutoUpdateTests()
+    {
+        WebRequest.RegisterPrefix("https://download.vendor.example/", new LocalServer());
+    }
+
     const string Crc123456789 = "CBF43926";
 
     readonly string root = Path.Combine(Path.GetTempPath(), "autoupdate-" + Guid.NewGuid().ToString("N"));
     readonly string serverFolder;
     readonly string appFolder;
     readonly HttpListener listener = new HttpListener();
-    readonly IWebProxy savedProxy = WebRequest.DefaultWebProxy;
 
     public AutoUpdateTests()
     {
@@ -42,12 +56,11 @@ public class AutoUpdateTests : IDisposable
         listener.Prefixes.Add("http://*:" + port + "/");
         listener.Start();
         Task.Run(() => ServeFiles());
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port + "/");
+        LocalServer.Address = "http://127.0.0.1:" + port;
     }
 
     public void Dispose()
     {
-        WebRequest.DefaultWebProxy = savedProxy;
         listener.Close();
         Directory.Delete(root, true);
     }

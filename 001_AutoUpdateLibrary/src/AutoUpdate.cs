@@ -15,8 +15,8 @@ namespace AutoUpdateLibrary
         public string CurrentDirectory;
         public string UpdateDirectory;
 
-        private string serverLocation = "http://download.vendor.example/app/GamingOSD";
-        private string localLocation = "d:\\gamingcenter_localupdatefiles";
+        private string serverLocation = "https://download.vendor.example/app/GamingOSD";
+        private string localLocation = AppDomain.CurrentDomain.BaseDirectory + "gamingcenter_localupdatefiles";
         private string serverVersionPath = "\\Versions.xml";
 
         /// <summary>
