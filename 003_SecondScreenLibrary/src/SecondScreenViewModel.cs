@@ -115,6 +115,7 @@ namespace SecondScreenLibrary
         /// </summary>
         public void Dispose()
         {
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
             WndListViewModel.Dispose();
         }
 

@@ -93,19 +93,24 @@ namespace SecondScreenLibrary
                 return null;
 
             System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(ptr);
-            // The clone is taken before DestroyIcon, so the bitmap is built from the copy and not
-            // from the destroyed handle.
+            // The handle belongs to the window or its class, so it is not destroyed here. The
+            // bitmap is built from the clone, which owns a copy, and both are freed afterwards.
             System.Drawing.Icon newIcon = (System.Drawing.Icon)icon.Clone();
             BitmapImage bmpSRC = null;
 
-            DestroyIcon(ptr);
             try
             {
                 // A conversion failure returns null.
-                bmpSRC = BitmapToBitmapImage(newIcon.ToBitmap());
+                using (Bitmap bitmap = newIcon.ToBitmap())
+                    bmpSRC = BitmapToBitmapImage(bitmap);
             }
             catch
             {
+            }
+            finally
+            {
+                newIcon.Dispose();
+                icon.Dispose();
             }
             return bmpSRC;
         }
@@ -154,13 +159,18 @@ namespace SecondScreenLibrary
             System.Drawing.Icon newIcon = (System.Drawing.Icon)icon.Clone();
             BitmapImage bmpSRC = null;
 
-            DestroyIcon(ptr);
             try
             {
-                bmpSRC = BitmapToBitmapImage(newIcon.ToBitmap());
+                using (Bitmap bitmap = newIcon.ToBitmap())
+                    bmpSRC = BitmapToBitmapImage(bitmap);
             }
             catch
             {
+            }
+            finally
+            {
+                newIcon.Dispose();
+                icon.Dispose();
             }
             return bmpSRC;
         }

@@ -404,10 +404,11 @@ namespace SecondScreenLibrary
                 foreach (var item in removedWndInfoList)
                 {
                     windowInfoList.Remove(item);
+                    SelectedWndList.Remove(item);
                 }
 
-                // Renumbering runs after the removals, so the ID checks see only windows still
-                // shown.
+                // Renumbering runs after the removals, so a closed window's slot is free again and
+                // the ID checks see only windows still shown.
                 RefreshSelectedWnds(SelectedWndList);
 
                 // The snapshot is taken last, from the final list, for the next IsListChanged.
