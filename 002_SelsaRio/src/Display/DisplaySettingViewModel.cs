@@ -231,6 +231,8 @@ namespace SelsaRio.Display
         public void Close()
         {
             watcher?.Stop();
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+            DisplayManager.OnSet -= DisplayManager_OnSet;
         }
 
         private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)

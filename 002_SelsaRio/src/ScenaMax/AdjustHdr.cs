@@ -429,6 +429,8 @@ namespace SelsaRio.ScenaMax
         {
             m_nScreenWidth = (int)System.Windows.SystemParameters.WorkArea.Width;
             m_nScreenHeight = (int)System.Windows.SystemParameters.WorkArea.Height;
+            // A repeated call frees what the last one made.
+            ClearUp();
 
             // Also reads the current gamma ramp into m_wSetRamp.
             createDC();
@@ -466,7 +468,8 @@ namespace SelsaRio.ScenaMax
             // still selected into a DC.
             GdiAPIs.SelectObject(m_hMemDC, m_OldObj);
             GdiAPIs.DeleteObject(m_hMemBmp);
-            GdiAPIs.DeleteObject(m_hMemDC);
+            GdiAPIs.DeleteDC(m_hMemDC);
+            DesktopDCList?.ForEach(dc => GdiAPIs.DeleteDC(dc));
             m_pMemBuffer = null;
         }
 

@@ -178,6 +178,12 @@ namespace SelsaRio.ScenaMax
         /// <param name="e"></param>
         private void pipeClient_OnReceiveMessage(object sender, EventArgs e)
         {
+            // The lists change on the UI thread, so they are searched there too.
+            if (!Application.Current.Dispatcher.CheckAccess())
+            {
+                Application.Current.Dispatcher.Invoke(new Action(() => pipeClient_OnReceiveMessage(sender, e)));
+                return;
+            }
             // 取得接收到的訊息
             string receiveString = (string)sender;
             // sender carries the received path string. break leaves only the inner loop; a path
@@ -188,8 +194,8 @@ namespace SelsaRio.ScenaMax
                 {
                     if (receiveString.ToLowerInvariant().Equals(link.Path.ToLowerInvariant()))
                     {
-                        // Invoke runs SetColorModel on the UI thread and blocks this handler until
-                        // it returns.
+                        // This handler already runs on the UI thread, so Invoke runs SetColorModel
+                        // at once.
                         Application.Current.Dispatcher.Invoke(new Action(() => { CtrlUnit.SetColorModel(mode.Key); }));
                         break;
                     }

@@ -35,6 +35,14 @@ namespace SelsaRio.ScenaMax
                 Green = new ushort[256];
                 Blue = new ushort[256];
             }
+
+            /// <summary>
+            /// A copy with arrays of its own: a plain struct copy shares them with the original.
+            /// </summary>
+            public RAMP Copy()
+            {
+                return new RAMP { Red = (ushort[])Red.Clone(), Green = (ushort[])Green.Clone(), Blue = (ushort[])Blue.Clone() };
+            }
         }
 
         ///<summary>

@@ -86,6 +86,7 @@ namespace SelsaRio.ScenaMax
         public void Close()
         {
             AdjustHdr.ClearUp();
+            DesktopDCList?.ForEach(dc => GdiAPIs.DeleteDC(dc));
         }
 
         public void SetScene(SceneSelection scene)
@@ -197,7 +198,7 @@ namespace SelsaRio.ScenaMax
             // Runs after parsing so the saved sliders rebuild the user ramp before it becomes the
             // custom one.
             LoadCustomSetting(LastSelectedCustomSetting);
-            rampCustom = _rampUser;
+            rampCustom = _rampUser.Copy();
             return true;
         }
 
@@ -235,6 +236,7 @@ namespace SelsaRio.ScenaMax
             // Every screen is read into the same RampInit, and isSuccess holds only the result of
             // the last read.
             bool isSuccess = false;
+            DesktopDCList?.ForEach(dc => GdiAPIs.DeleteDC(dc));
             DesktopDCList = FindAllDevices();
             if (DesktopDCList.Count > 0)
             {
@@ -678,7 +680,7 @@ namespace SelsaRio.ScenaMax
 
         public void SaveCustomSetting()
         {
-            rampCustom = _rampUser;
+            rampCustom = _rampUser.Copy();
             if (ScenaMaxManager.LastSelectedCustomSetting == "useriso")
             {
                 // Copies the rows, so later slider edits do not alter the saved values until the

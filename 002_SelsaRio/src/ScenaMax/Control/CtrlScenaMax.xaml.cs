@@ -135,6 +135,9 @@ namespace SelsaRio.ScenaMax.Control
         /// </summary>
         public void Close()
         {
+            SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
+            SystemEvents.PowerModeChanged -= SystemEvents_PowerModeChanged;
+            SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
             CloseTimers();
             ScenaMngr.ApplyScene();
             ScenaMngr.Close();

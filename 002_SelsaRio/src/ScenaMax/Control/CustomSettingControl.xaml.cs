@@ -167,10 +167,13 @@ namespace SelsaRio.ScenaMax.Control
 
         private void sliderGamma_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-            // Arrow and page keys move the slider, so the current values are applied again on key
-            // release.
+            // Arrow and page keys move the slider, so on key release the current values are applied
+            // again and, as on a mouse release, committed and saved.
             if (e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.PageUp || e.Key == Key.PageDown)
+            {
                 sliderValueChanged();
+                NotifySettingChanged();
+            }
         }
     }
 }
