@@ -172,8 +172,8 @@ namespace AutoUpdateLibrary
                                 {
                                     me = f;
                                     //add this file to the download list if not exist
-                                    var hasFile3 = downloadList.Where(f2 => string.Equals(f2.Id, file.Id, StringComparison.InvariantCultureIgnoreCase));
-                                    if (hasFile3.Count() == 0)
+                                    var hasFile = downloadList.Where(f2 => string.Equals(f2.Id, file.Id, StringComparison.InvariantCultureIgnoreCase));
+                                    if (hasFile.Count() == 0)
                                         downloadList.Add(me);
                                 }
                             }
@@ -185,8 +185,8 @@ namespace AutoUpdateLibrary
                         }
                         else
                         {
-                            var hasFile3 = downloadList.Where(f => string.Equals(f.Id, file.Id, StringComparison.InvariantCultureIgnoreCase));
-                            if (hasFile3.Count() == 0)
+                            var hasFile = downloadList.Where(f => string.Equals(f.Id, file.Id, StringComparison.InvariantCultureIgnoreCase));
+                            if (hasFile.Count() == 0)
                                 downloadList.Add(file);
                         }
                     }
@@ -194,7 +194,7 @@ namespace AutoUpdateLibrary
 
                     if (downloadList.Count > 0)
                     {
-                        foreach (var @file in downloadList)
+                        foreach (var file in downloadList)
                         {
                             if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + @"\" + file.LocalDirectory + @"\" + file.Id + file.FileName))
                             {
@@ -244,8 +244,8 @@ namespace AutoUpdateLibrary
                                     me = f;
 
                                     //add this file to the download list if not exist
-                                    var hasFile3 = downloadList.Where(f2 => string.Equals(f2.Id, file.Id, StringComparison.InvariantCultureIgnoreCase));
-                                    if (hasFile3.Count() == 0){
+                                    var hasFile = downloadList.Where(f2 => string.Equals(f2.Id, file.Id, StringComparison.InvariantCultureIgnoreCase));
+                                    if (hasFile.Count() == 0){
                                         downloadList.Add(me);}
                                 }
                             }
@@ -257,8 +257,8 @@ namespace AutoUpdateLibrary
                         }
                         else
                         {
-                            var hasFile3 = downloadList.Where(f => string.Equals(f.Id, file.Id, StringComparison.InvariantCultureIgnoreCase));
-                            if (hasFile3.Count() == 0)
+                            var hasFile = downloadList.Where(f => string.Equals(f.Id, file.Id, StringComparison.InvariantCultureIgnoreCase));
+                            if (hasFile.Count() == 0)
                                 downloadList.Add(file);
                         }
                     }
@@ -266,7 +266,7 @@ namespace AutoUpdateLibrary
 
                     if (downloadList.Count > 0)
                     {
-                        foreach (var @file in downloadList)
+                        foreach (var file in downloadList)
                         {
                             if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + @"\" + file.LocalDirectory + @"\" + file.Id + file.FileName))
                             {
@@ -574,7 +574,7 @@ namespace AutoUpdateLibrary
                 {
                     if ((temp & 1) == 1)
                     {
-                        temp = (uint)((temp >> 1) ^ poly);
+                        temp = (temp >> 1) ^ poly;
                     }
                     else
                     {
@@ -589,24 +589,24 @@ namespace AutoUpdateLibrary
         /// get CRC value of the specified file and compare it with the expected value. 
         /// </summary> 
         /// <param name="file"></param> 
-        /// <param name="predicate"></param> 
+        /// <param name="expected"></param> 
         /// <param name="current"></param> 
         /// <returns></returns> 
-        public bool ComputeChecksum(string file, string predicate, out string current)
+        public bool ComputeChecksum(string file, string expected, out string current)
         {
             current = "";
             if (!File.Exists(file))
                 return false;
 
-            if (predicate.ToLowerInvariant().Equals("0xffffffff"))
+            if (expected.ToLowerInvariant().Equals("0xffffffff"))
                 return true;
 
             try
             {                
                 byte[] bytes = File.ReadAllBytes(file);
-                uint hashString = ComputeChecksum(bytes);
-                current = hashString.ToString("X");
-                return hashString == Convert.ToUInt32(predicate,16);
+                uint checksum = ComputeChecksum(bytes);
+                current = checksum.ToString("X");
+                return checksum == Convert.ToUInt32(expected,16);
             }
             catch (Exception)
             {
@@ -627,8 +627,8 @@ namespace AutoUpdateLibrary
             uint crc = 0xffffffff;
             for (int i = 0; i < bytes.Length; ++i)
             {
-                byte index = (byte)(((crc) & 0xff) ^ bytes[i]);
-                crc = (uint)((crc >> 8) ^ crcTable[index]);
+                byte index = (byte)((crc & 0xff) ^ bytes[i]);
+                crc = (crc >> 8) ^ crcTable[index];
             }
             return ~crc; // ~ reverse all bits
         }
