@@ -107,22 +107,18 @@ namespace SecondScreenLibrary
                 int left = 0;
                 int height = 0;
                 int width = 0;
-                // width and height are passed in swapped order here and swapped again in the Rect
-                // below, so the Rect gets the working area's real width and height. Changing only
-                // one of the two orders swaps them.
-                if (!GetScreenInfo(devName, ref top, ref left, ref width, ref height))
+                if (!GetScreenInfo(devName, ref top, ref left, ref height, ref width))
                 {
                     return false;
                 }
 
-                List<System.Windows.Rect> boundList = BoundsUtil.Calculate(type, new System.Windows.Rect(left, top, height, width));
+                List<System.Windows.Rect> boundList = BoundsUtil.Calculate(type, new System.Windows.Rect(left, top, width, height));
                 if (boundList == null)
                 {
                     return false;
                 }
 
-                int index = 0;
-                for (index = 0; index < wndList.Count; index++)
+                for (int index = 0; index < wndList.Count; index++)
                 {
                     // A window with ID n is placed in boundList[n - 1]. Windows with ID 0 have no
                     // slot and are not moved.

@@ -31,9 +31,6 @@ namespace SecondScreenLibrary
         [DllImport("user32.dll", SetLastError = true, CharSet = CharSet.Auto)]
         public static extern IntPtr SendMessageTimeout(IntPtr hWnd, uint Msg, UIntPtr wParam, IntPtr lParam, SendMessageTimeoutFlags fuFlags, uint uTimeout, out IntPtr lpdwResult);
 
-        [DllImport("user32.dll", SetLastError = true)]
-        private static extern bool DestroyIcon(IntPtr hIcon);
-
         [DllImport("user32.dll", EntryPoint = "GetClassLong")]
         public static extern uint GetClassLongPtr32(IntPtr hWnd, int nIndex);
 
@@ -70,22 +67,18 @@ namespace SecondScreenLibrary
         {
             // Sources are tried in order: WM_GETICON, the class icon, then WM_QUERYDRAGICON. Each
             // later source is tried only while the handle is still zero.
-            IntPtr iconMessageResult = IntPtr.Zero;
+            IntPtr ptr = IntPtr.Zero;
             // SMTO_ABORTIFHUNG with a 1000 ms limit keeps a hung or slow window from blocking the
             // calling thread for long.
-            SendMessageTimeout(hWnd, WM_GETICON, ICON_SMALL, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out iconMessageResult);
-
-            IntPtr ptr = new IntPtr((int)iconMessageResult);
+            SendMessageTimeout(hWnd, WM_GETICON, ICON_SMALL, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out ptr);
 
             if (ptr == IntPtr.Zero)
             {
-                iconMessageResult = GetClassLongPtr(hWnd, GCL_HICONSM);
-                ptr = new IntPtr((int)iconMessageResult);
+                ptr = GetClassLongPtr(hWnd, GCL_HICONSM);
             }
             if (ptr == IntPtr.Zero)
             {
-                SendMessageTimeout(hWnd, WM_QUERYDRAGICON, (UIntPtr)0, (IntPtr)0, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out iconMessageResult);
-                ptr = new IntPtr((int)iconMessageResult);
+                SendMessageTimeout(hWnd, WM_QUERYDRAGICON, UIntPtr.Zero, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out ptr);
             }
 
             // Returns null when no source gives an icon.
@@ -135,21 +128,17 @@ namespace SecondScreenLibrary
         /// <returns></returns>
         public static BitmapImage GetWindowBigIcon(IntPtr hWnd)
         {
-            IntPtr iconMessageResult = IntPtr.Zero;
+            IntPtr ptr = IntPtr.Zero;
             // Same fallback chain as GetWindowIcon, using the big icon and the class's large icon.
-            SendMessageTimeout(hWnd, WM_GETICON, ICON_BIG, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out iconMessageResult);
-
-            IntPtr ptr = new IntPtr((int)iconMessageResult);
+            SendMessageTimeout(hWnd, WM_GETICON, ICON_BIG, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out ptr);
 
             if (ptr == IntPtr.Zero)
             {
-                iconMessageResult = GetClassLongPtr(hWnd, GCL_HICON);
-                ptr = new IntPtr((int)iconMessageResult);
+                ptr = GetClassLongPtr(hWnd, GCL_HICON);
             }
             if (ptr == IntPtr.Zero)
             {
-                SendMessageTimeout(hWnd, WM_QUERYDRAGICON, (UIntPtr)0, (IntPtr)0, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out iconMessageResult);
-                ptr = new IntPtr((int)iconMessageResult);
+                SendMessageTimeout(hWnd, WM_QUERYDRAGICON, UIntPtr.Zero, IntPtr.Zero, SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out ptr);
             }
 
             if (ptr == IntPtr.Zero)
