@@ -487,7 +487,7 @@ namespace SelsaRio.ScenaMax
                 }
 
                 // 将Desktop截图到位图
-                GdiAPIs.BitBlt(m_hMemDC, 0, 0, m_nScreenWidth, m_nScreenHeight, DesktopDCList[0], 0, 0, (uint)GdiAPIs.SRCCOPY);
+                GdiAPIs.BitBlt(m_hMemDC, 0, 0, m_nScreenWidth, m_nScreenHeight, DesktopDCList[0], 0, 0, GdiAPIs.SRCCOPY);
                 GdiAPIs.GetBitmapBits(m_hMemBmp, (uint)m_nScreenWidth * (uint)m_nScreenHeight * 4, m_pMemBuffer);
 
                 HdrToTable(ref m_pMemBuffer, m_nScreenWidth, m_nScreenHeight, ref m_bufferedTable);
@@ -515,7 +515,7 @@ namespace SelsaRio.ScenaMax
         /// </summary>
         private static List<IntPtr> FindAllDevices()
         {
-            List<IntPtr> pDescktopDCList = new List<IntPtr>();
+            List<IntPtr> desktopDCList = new List<IntPtr>();
 
             foreach (var screen in System.Windows.Forms.Screen.AllScreens)
             {
@@ -538,7 +538,7 @@ namespace SelsaRio.ScenaMax
                             // struct size.
                             ddDevice.cb = Marshal.SizeOf(ddDevice);
 
-                            pDescktopDCList.Add(hDesktopDC);
+                            desktopDCList.Add(hDesktopDC);
                         }
                     }
 
@@ -549,7 +549,7 @@ namespace SelsaRio.ScenaMax
                 }
             }
 
-            return pDescktopDCList;
+            return desktopDCList;
         }
         #endregion
     }

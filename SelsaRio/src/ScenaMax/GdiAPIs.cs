@@ -81,8 +81,8 @@ namespace SelsaRio.ScenaMax
         [DllImport("gdi32.dll", EntryPoint = "CreateDC")]
         public static extern IntPtr CreateDC(string lpszDriver, string lpszDevice, string lpszOutput, IntPtr lpInitData);
         /// <summary>
-        /// BitBlt raster operation for a straight source copy, cast to uint where used.
+        /// BitBlt raster operation for a straight source copy.
         /// </summary>
-        public static long SRCCOPY = 0x00CC0020;
+        public const uint SRCCOPY = 0x00CC0020;
     }
 }

@@ -20,23 +20,23 @@ namespace SelsaRio.ScenaMax
             try
             {
                 StreamResourceInfo info = Application.GetResourceStream(new Uri("pack://application:,,,/ScenaMax/Resource/Scene/" + resourceName, UriKind.Absolute));
-                string[] world1, world2, world3;
-                world1 = world2 = world3 = null;
+                string[] redValues, greenValues, blueValues;
+                redValues = greenValues = blueValues = null;
                 using (StreamReader reader = new StreamReader(info.Stream))
                 {
-                    world1 = reader.ReadLine().Split(',');
-                    world2 = reader.ReadLine().Split(',');
-                    world3 = reader.ReadLine().Split(',');
+                    redValues = reader.ReadLine().Split(',');
+                    greenValues = reader.ReadLine().Split(',');
+                    blueValues = reader.ReadLine().Split(',');
                 }
-                if (world1 != null && world2 != null && world3 != null)
+                if (redValues != null && greenValues != null && blueValues != null)
                 {
                     // Fields beyond ramp.Red.Length are ignored, including the empty one after a
                     // trailing comma.
                     for (int i = 0; i < ramp.Red.Length; ++i)
                     {
-                        ramp.Red[i] = (ushort)ushort.Parse(world1[i]);
-                        ramp.Green[i] = (ushort)ushort.Parse(world2[i]);
-                        ramp.Blue[i] = (ushort)ushort.Parse(world3[i]);
+                        ramp.Red[i] = ushort.Parse(redValues[i]);
+                        ramp.Green[i] = ushort.Parse(greenValues[i]);
+                        ramp.Blue[i] = ushort.Parse(blueValues[i]);
                     }
                     return true;
                 }
@@ -60,21 +60,21 @@ namespace SelsaRio.ScenaMax
             {
                 return false;
             }
-            string[] world1, world2, world3;
-            world1 = world2 = world3 = null;
+            string[] redValues, greenValues, blueValues;
+            redValues = greenValues = blueValues = null;
             using (StreamReader reader = new StreamReader(filePath))
             {
-                world1 = reader.ReadLine().Split(',');
-                world2 = reader.ReadLine().Split(',');
-                world3 = reader.ReadLine().Split(',');
+                redValues = reader.ReadLine().Split(',');
+                greenValues = reader.ReadLine().Split(',');
+                blueValues = reader.ReadLine().Split(',');
             }
-            if (world1 != null && world2 != null && world3 != null)
+            if (redValues != null && greenValues != null && blueValues != null)
             {
                 for (int i = 0; i < ramp.Red.Length; ++i)
                 {
-                    ramp.Red[i] = (ushort)ushort.Parse(world1[i]);
-                    ramp.Green[i] = (ushort)ushort.Parse(world2[i]);
-                    ramp.Blue[i] = (ushort)ushort.Parse(world3[i]);
+                    ramp.Red[i] = ushort.Parse(redValues[i]);
+                    ramp.Green[i] = ushort.Parse(greenValues[i]);
+                    ramp.Blue[i] = ushort.Parse(blueValues[i]);
                 }
                 return true;
             }
@@ -88,21 +88,21 @@ namespace SelsaRio.ScenaMax
         {
             try
             {
-                string world1, world2, world3;
-                world1 = world2 = world3 = "";
+                string redLine, greenLine, blueLine;
+                redLine = greenLine = blueLine = "";
                 // Each value ends with a comma, e.g. "255,511,767,". The readers accept this
                 // because they stop at the ramp length.
                 for (int i = 0; i < ramp.Red.Length; i++)
                 {
-                    world1 += ramp.Red[i].ToString() + ",";
-                    world2 += ramp.Green[i].ToString() + ",";
-                    world3 += ramp.Blue[i].ToString() + ",";
+                    redLine += ramp.Red[i].ToString() + ",";
+                    greenLine += ramp.Green[i].ToString() + ",";
+                    blueLine += ramp.Blue[i].ToString() + ",";
                 }
                 using (StreamWriter sw = new StreamWriter(filePath, false))
                 {
-                    sw.WriteLine(world1);
-                    sw.WriteLine(world2);
-                    sw.WriteLine(world3);
+                    sw.WriteLine(redLine);
+                    sw.WriteLine(greenLine);
+                    sw.WriteLine(blueLine);
                 }
                 return true;
             }
