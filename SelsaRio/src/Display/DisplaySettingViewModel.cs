@@ -21,7 +21,7 @@ namespace SelsaRio.Display
     /// </summary>
     class DisplaySettingViewModel : INotifyPropertyChanged
     {
-        // Fileds
+        // Fields
         private string currentDeviceName;
         private string currentDeviceBitCount;
         private int brightnessValue;

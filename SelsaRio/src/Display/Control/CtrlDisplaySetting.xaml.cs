@@ -1,5 +1,6 @@
 using GamingOSDLiteLibrary.Helper;
 using GamingOSDLiteLibrary.PowerMode;
+using SelsaRio.Component;
 using SelsaRio.Interface;
 using SelsaRio.ScenaMax;
 using System;
@@ -112,33 +113,33 @@ namespace SelsaRio.Display.Control
 
         private void InternalBtn_Click(object sender, RoutedEventArgs e)
         {
-            viewModel.DisplayProject(0);
+            viewModel.DisplayProject((int)EnumDisplayViewOption.Internal);
         }
         private void CloneBtn_Click(object sender, RoutedEventArgs e)
         {
-            viewModel.DisplayProject(1);
+            viewModel.DisplayProject((int)EnumDisplayViewOption.Clone);
         }
         private void ExtendBtn_Click(object sender, RoutedEventArgs e)
         {
-            viewModel.DisplayProject(2);
+            viewModel.DisplayProject((int)EnumDisplayViewOption.Extend);
         }
         private void ExternalBtn_Click(object sender, RoutedEventArgs e)
         {
-            viewModel.DisplayProject(3);
+            viewModel.DisplayProject((int)EnumDisplayViewOption.OnlyExternal);
         }
 
         private void ZoomInBtn_Click(object sender, RoutedEventArgs e)
         {
-            viewModel.OpenMagnifier(1);
+            viewModel.OpenMagnifier((int)EnumScreenScaleType.ZoomIn);
         }
         private void ZoomOutBtn_Click(object sender, RoutedEventArgs e)
         {
-            viewModel.OpenMagnifier(2);
+            viewModel.OpenMagnifier((int)EnumScreenScaleType.ZoomOut);
         }
 
         private void MagnifierCloseBtn_Click(object sender, RoutedEventArgs e)
         {
-            viewModel.OpenMagnifier(0);
+            viewModel.OpenMagnifier((int)EnumScreenScaleType.ZoomCenter);
         }
 
         private void CheckOSVersion()

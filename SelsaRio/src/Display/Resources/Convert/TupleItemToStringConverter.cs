@@ -19,7 +19,7 @@ namespace SelsaRio.Display.Resources.Convert
 
                 if (tuple != null)
                 {
-                    return tuple.Item1.ToString();
+                    return tuple.Item1;
                 }
             }
             catch (Exception ex) 
