@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Management;
 using System.Windows;
 
@@ -192,7 +191,7 @@ namespace SelsaRio.ScenaMax
         /// </summary>
         public static int GetCurrentBrightnessLevelIndex()
         {
-            for( int i = 0; i < BrightnessLevel.Count<byte>(); i++ )
+            for( int i = 0; i < BrightnessLevel.Length; i++ )
             {
                 if(BrightnessLevel[i] == CurrentBrightness)
                 {
